@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using PT.Scheduler;
 using PT.Scheduler.Simulation;
 using PT.Scheduler.Simulation.Customizations;
@@ -11,7 +12,6 @@ using PT.Scheduler.Simulation.Customizations;
 ScenarioDetail sd = new ScenarioDetail();
 Dictionary<string, Item> items = new Dictionary<string, Item>();
 List<InternalActivity> activities = new List<InternalActivity>();
-List<string> names = new List<string>();
 
 foreach (string line in File.ReadLines(args[0]))
 {
@@ -39,7 +39,6 @@ foreach (string line in File.ReadLines(args[0]))
             op.Products.Add(new Product(items[parts[1]]));
         }
         activities.Add(new InternalActivity { Operation = op, StandardProcessingTicks = long.Parse(parts[2], CultureInfo.InvariantCulture) });
-        names.Add(parts[1]);
     }
 }
 
@@ -51,5 +50,5 @@ foreach (Customization c in sim.Customizations)
 List<long> spans = sim.Run(activities);
 for (int i = 0; i < activities.Count; i++)
 {
-    Console.WriteLine($"{names[i]} {activities[i].StandardProcessingTicks} -> {spans[i]}");
+    Console.WriteLine($"{activities[i].Operation.Products.FirstOrDefault()?.Item.Name ?? "-"} {activities[i].StandardProcessingTicks} -> {spans[i]}");
 }
