@@ -139,8 +139,8 @@ namespace TorviMex.Sample.LearningCurve
             // The multiplier starts at 1.5 and falls by the item's rate for each scheduled
             // operation, never below 1 (standard time). With rate 0.1, it reaches 1 after five
             // operations; a negative rate makes it grow instead.
-            decimal div = m_startingEfficiency - (m_scheduledCount * m_rateChange);
-            return Math.Max(1M, div);
+            decimal multiplier = m_startingEfficiency - (m_scheduledCount * m_rateChange);
+            return Math.Max(1M, multiplier);
         }
         #endregion
         #endregion
