@@ -35,13 +35,12 @@ namespace TorviMex.Sample.LearningCurve
                         // The multiplier is at least 1, so the span only grows or stays; e.g. 1.5
                         // minus 2 scheduled times 0.1 gives 1.3, and 1000 ticks become 1300.
                         // Math.Ceiling rounds any fractional tick up.
-                        TimeSpan newTime = new TimeSpan((long)Math.Ceiling(a_rc.RequiredCapacityChanger.ProcessingSpan.TimeSpanTicks * rate));
+                        long newTicks = (long)Math.Ceiling(a_rc.RequiredCapacityChanger.ProcessingSpan.TimeSpanTicks * rate);
 
-                        a_rc.RequiredCapacityChanger.ProcessingSpan = new RequiredSpan(newTime.Ticks, false);
+                        a_rc.RequiredCapacityChanger.ProcessingSpan = new RequiredSpan(newTicks, false);
                     }
                 }
             }
-            return;
         }
         #endregion
 
