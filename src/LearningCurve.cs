@@ -67,7 +67,7 @@ namespace TorviMex.Sample.LearningCurve
             {
                 // Only items whose field value is a decimal get a curve; items with a missing
                 // field or a value of another type are ignored.
-                if (item.UserFields?.Find(c_udfFieldName)?.DataValue is decimal udfValue)
+                if (item.UserFields?.Find(c_udfFieldName)?.DataValue is decimal)
                 {
                     // Dictionary.Add throws if the same item Id appears twice in the item manager.
                     m_productLearningCurves.Add(item.Id, new ProductLearningCurve(item));
